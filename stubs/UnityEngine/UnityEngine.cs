@@ -186,13 +186,13 @@ namespace UnityEngine
 
     public static class Physics
     {
-        // True when the ray meets, within maxDistance, the box of an active object with a BoxCollider,
-        // centred on its position and sized by its localScale.
+        // True when the ray meets, within maxDistance along a unit direction, the box of an active object with a
+        // BoxCollider, centred on its position and sized by its localScale.
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) =>
             Scene.objects.Any(g => g.activeSelf && g.GetComponent<BoxCollider>() != null && Meets(origin, direction, maxDistance, g.transform));
 
         private static bool Meets(Vector3 origin, Vector3 direction, float maxDistance, Transform box) {
-            double near = 0, far = maxDistance / Math.Sqrt(direction.x * direction.x + direction.y * direction.y + direction.z * direction.z);
+            double near = 0, far = maxDistance;
             for (int i = 0; i < 3; i++) {
                 double low = (box.position[i] - box.localScale[i] / 2 - origin[i]) / (double)direction[i];
                 double high = (box.position[i] + box.localScale[i] / 2 - origin[i]) / (double)direction[i];
