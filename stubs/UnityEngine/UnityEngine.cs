@@ -177,7 +177,7 @@ namespace UnityEngine
 
         // Calls the method of that name, private ones included, on each script of the object.
         public void SendMessage(string methodName, object value = null) {
-            foreach (var component in components.ToList()) {
+            foreach (var component in components) {
                 var method = component.GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                 method?.Invoke(component, BindingFlags.DoNotWrapExceptions, null, method.GetParameters().Length == 0 ? null : new[] { value }, null);
             }
