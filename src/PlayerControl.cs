@@ -9,6 +9,7 @@ public class PlayerControl : MonoBehaviour
     private Transform playerTransform;
     private Rigidbody playerPhysics;
     private Vector3 lastMousePosition;
+    private float pendingMouseX;
     public bool onGround;
     private float movementSpeedDivision = 5f;
     private string swordLocation = "right";
@@ -41,6 +42,9 @@ public class PlayerControl : MonoBehaviour
     }
 
     private void Update() {
+        // Mouse movement is summed each frame and spent or dropped by the next physics tick.
+        pendingMouseX += Input.GetAxis("Mouse X");
+
         // A new swing starts only after the previous one has finished, snapping the sword forward
         // to the side it currently rests on.
         if (Input.GetKeyDown(KeyCode.Mouse0) && attacking == false)
@@ -125,6 +129,7 @@ public class PlayerControl : MonoBehaviour
         // returns to its resting side.
         if (ifParried == true) {
             attacking = false;
+            swordTrail.SetActive(false);
             if ((Time.time - parriedTime) > .5f) {
                 ifParried = false;
                 if (swordLocation == "left") {
@@ -206,7 +211,7 @@ public class PlayerControl : MonoBehaviour
             }
             
             if (dashing == false) {
-                float mouseXMovement = Input.GetAxis("Mouse X");
+                float mouseXMovement = pendingMouseX;
                 float mouseYMovement = Input.GetAxis("Mouse Y");
                 // Only yaw is applied; each unit of mouse X turns the body 20 degrees, and turning
                 // is frozen during a dash.
@@ -214,5 +219,6 @@ public class PlayerControl : MonoBehaviour
                 lastMousePosition = Input.mousePosition;
             }
         }
+        pendingMouseX = 0;
     }
 }

@@ -65,6 +65,8 @@ public class DuelTests
     public void TurnFollowsTheMouseAndWalkingFollowsTheFacing() {
         var duel = Started();
         Run(duel, "x=4.5");
+        // A second physics tick in the same frame.
+        duel.player.body.SendMessage("FixedUpdate");
         Assert.Equal(90, duel.player.body.transform.rotation.eulerAngles.y, .05);
         Run(duel, "W");
         AssertNear(new Vector3(.2f, 1, 0), duel.player.body.transform.position);
